@@ -1,0 +1,39 @@
+using LemonUI;
+using LemonUI.Menus;
+
+
+namespace ScamV
+{
+	/// <summary>
+	/// Menu items are created here but have no activation handlers attached in this class.
+	/// </summary>
+	public class RegisterMenu
+    {
+		public NativeMenu menu;
+
+		public RegisterMenu() { }
+
+		/// <summary>
+		/// Initialize must run before menu is used; the constructor leaves it null.
+		/// </summary>
+		public void Initialize()
+		{
+			menu = new NativeMenu("ScamV", "Register")
+			{
+				Banner = null
+			};
+
+			//01 - Use Clone 101 Card
+			var item = new NativeItem("Use ~g~Clone Card", "Buy ~b~Gift Cards~s~ using a ~g~101 Clone Card");
+			menu.Add(item);
+
+			//02 - Install Skimmer
+			var item2 = new NativeItem("Install ~g~Skimmer~s~", "Coming soon ...");
+			menu.Add(item2);
+
+			//03 - Exit
+			var item3 = new NativeItem("Exit");
+			menu.Add(item3);
+		}
+    }
+}
