@@ -5,6 +5,7 @@ using GTA.UI;
 using LemonUI.Elements;
 using System.Drawing;
 using System.Windows.Forms;
+using Control = GTA.Control;
 
 namespace ScamV
 {

@@ -12,6 +12,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using static LemonUI.Elements.ScaledText;
+using UI = GTA.UI;
 
 namespace ScamV
 {
