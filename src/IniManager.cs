@@ -62,7 +62,7 @@ namespace ScamV
         {
 			settings = ScriptSettings.Load(iniPath);
 
-			// This value is stored in a field but not exposed or used within this class.
+			// Main reads it through GetToggleFleecaBlips to decide whether the Fleeca blips are created.
 			toggleFleecaBlips = settings.GetValue("Settings", "ToggleFleecaBlips", true);
 			// Defaults to F7 when the key is missing.
 			inventoryKey = settings.GetValue("Settings", "InventoryKey", Keys.F7);
@@ -83,5 +83,7 @@ namespace ScamV
 		}
 
 		public Keys GetInventoryKey() => inventoryKey;
+
+		public bool GetToggleFleecaBlips() => toggleFleecaBlips;
     }
 }

@@ -63,6 +63,7 @@ namespace ScamV {
             // read printerOwned, contactUnlocked and the counts to set their initial state.
             iniManager.LoadInventory();
             inventoryKey = iniManager.GetInventoryKey();
+            toggleFleecaBlips = iniManager.GetToggleFleecaBlips();
             UpdateInventoryText();
             // This is the first limit on how many card uses succeed before one is reported. It is
             // 0 to 10 and is not saved, so each load starts a new count.
