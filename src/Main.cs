@@ -48,6 +48,7 @@ namespace ScamV {
         private IniManager iniManager;
         private Keys inventoryKey;
         private Prop tempATMProp;
+        private bool cleanedUp = false;
         private readonly CustomiFruit _iFruit = new CustomiFruit();
         private iFruitContact materialShopContact = new iFruitContact("Material Shop") {
             DialTimeout = 3000,
@@ -413,8 +414,7 @@ namespace ScamV {
             }
             Tick += onTick;
             KeyDown += onKeyDown;
-            // Cleanup can be reached from several events. It saves the inventory each time it
-            // runs.
+            // Cleanup can be reached from several events. Only the first one runs it.
             AppDomain.CurrentDomain.DomainUnload += (_, __) => Cleanup();
             AppDomain.CurrentDomain.ProcessExit += (_, __) => Cleanup();
             Aborted += (_, __) => Cleanup();
@@ -632,9 +632,12 @@ namespace ScamV {
 
         /// <summary>
         /// The inventory is saved before chequesInventory.Reset, so the saved file keeps the state
-        /// from before the reset.
+        /// from before the reset. It runs once: a second run would save the counts that Reset
+        /// cleared.
         /// </summary>
         private void Cleanup() {
+            if (cleanedUp) return;
+            cleanedUp = true;
             laptop.Cleanup();
             iniManager.SaveInventory();
             chequesInventory.Reset();
