@@ -231,6 +231,7 @@ namespace ScamV
                 //  Wait for player to bring pick him up
                 case 5:
                     MoneyMuleUpdate();
+                    if (npcPed == null) break;    //  The mule died, MoneyMuleUpdate ended the job
 
                     //  If player is in a vehicle
                     if (Game.Player.Character.IsInVehicle())
@@ -277,6 +278,7 @@ namespace ScamV
                 // Go to a bank
                 case 10:
                     MoneyMuleUpdate();
+                    if (npcPed == null) break;    //  The mule died, MoneyMuleUpdate ended the job
 
                     //  If player is in a vehicle
                     if (Game.Player.Character.IsInVehicle())
@@ -337,6 +339,7 @@ namespace ScamV
                 case 20:
 
                     MoneyMuleUpdate();
+                    if (npcPed == null) break;    //  The mule died, MoneyMuleUpdate ended the job
 
                     //  If player is in a vehicle
                     if (Game.Player.Character.IsInVehicle())
@@ -389,6 +392,7 @@ namespace ScamV
                 case 30:
 
                     MoneyMuleUpdate();
+                    if (npcPed == null) break;    //  The mule died, MoneyMuleUpdate ended the job
 
                     //  If player is in a vehicle
                     if (Game.Player.Character.IsInVehicle())
@@ -443,6 +447,7 @@ namespace ScamV
                 case 40:
 
                     MoneyMuleUpdate();
+                    if (npcPed == null) break;    //  The mule died, MoneyMuleUpdate ended the job
 
                     //  If player is in a vehicle
                     if (Game.Player.Character.IsInVehicle())
