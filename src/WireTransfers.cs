@@ -654,11 +654,13 @@ namespace ScamV
                 npcPed = World.CreatePed(npcPedModel, npcPedPos, npcPedHeading);
             }
 
-            // An existing blip is kept as it is and not moved to the new spawn point.
+            // An existing blip, left from a dead-mule run, is reused and moved to the new spawn
+            // point.
             if (npcBlip == null)
             {
                 npcBlip = World.CreateBlip(npcPedPos);
             }
+            npcBlip.Position = npcPedPos;
 
         }
 
