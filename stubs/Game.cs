@@ -712,7 +712,7 @@ namespace GTA
         /// <summary>
         /// What the game's AI does for a ped: one that goes somewhere leaves any car and is there; one
         /// that flees moves 5 m away from what it flees; a member of the player's group with no task
-        /// gets into the player's car.
+        /// gets into the player's car when it is within 20 m of it.
         /// </summary>
         static void Act(Ped ped)
         {
@@ -730,7 +730,7 @@ namespace GTA
                 float length = away.DistanceTo(default(Vector3));
                 ped.Position += length > 0f ? away * (5f / length) : new Vector3(5f, 0f, 0f);
             }
-            else if (ped.task == null && ped.group == me.group && me.IsInVehicle())
+            else if (ped.task == null && ped.group == me.group && me.IsInVehicle() && ped.Position.DistanceTo(me.Position) < 20f)
             {
                 ped.CurrentVehicle = me.CurrentVehicle;
             }
