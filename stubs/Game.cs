@@ -255,20 +255,21 @@ namespace GTA
     /// </summary>
     public struct Model
     {
+        readonly uint hash;
+
         public Model(string name)
         {
             Name = name.ToLowerInvariant();
-            Hash = 0;
+            hash = 0;
         }
 
         public Model(PedHash hash)
         {
             Name = null;
-            Hash = (uint)hash;
+            this.hash = (uint)hash;
         }
 
         public string Name { get; }
-        public uint Hash { get; }
 
         public static implicit operator Model(string name) => new Model(name);
         public static implicit operator Model(PedHash hash) => new Model(hash);

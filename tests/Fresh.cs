@@ -51,6 +51,15 @@ namespace ScamV.Tests
 
         protected static bool Posted(string text) => Host.Posts.Any(post => post.Contains(text));
 
+        /// <summary>
+        /// Dials a contact on the phone; it answers in the frame that follows.
+        /// </summary>
+        protected static void Call(string name)
+        {
+            Host.Call(name);
+            Host.Frame();
+        }
+
         protected static void At(float x, float y, float z)
         {
             Game.Player.Character.Position = new Vector3(x, y, z);
@@ -91,8 +100,7 @@ namespace ScamV.Tests
         /// </summary>
         protected static void PickUpMule()
         {
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Game.Player.Character.Position = Host.All<Blip>().Last(blip => blip.Name == "Money Mule").Position;
             Host.EnterCar();
             Host.Frame();

@@ -32,8 +32,7 @@ namespace ScamV.Tests
             Assert.Single(Host.All<Prop>(), prop => prop.Model.Name == laptopProps[0]);
 
             Host.SetClock(6, 1);
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.True(Posted("ZERO - Bank closed"));
         }
 
@@ -150,14 +149,12 @@ namespace ScamV.Tests
             Start();
             Money = 45000;
             OpenLaptop();
-            Host.Call("Material Shop");
-            Host.Frame();
+            Call("Material Shop");
             Host.Frame();
             Assert.DoesNotContain("Material Shop", Host.Drawn);
             Press(Control.FrontendCancel);
 
-            Host.Call("Material Shop");
-            Host.Frame();
+            Call("Material Shop");
             Host.Frame();
             Assert.Contains("> $5000 - ~b~Blank Cheques (disabled)", Host.Drawn);
             Pick(1);
@@ -177,8 +174,7 @@ namespace ScamV.Tests
             Assert.Contains("  $2000 - ~b~Account Numbers", Host.Drawn);
             Assert.Contains("  $15000 - ~b~Fleeca Logs", Host.Drawn);
             Host.SetClock(20, 1);
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.True(Posted("ZERO - Bank closed"));
         }
 
@@ -307,8 +303,7 @@ namespace ScamV.Tests
             Ini("[Inventory]\nPrinterOwned=True\nContactUnlocked=True\nFleecaLogs=1\nFakeCheques=2\n");
             Start();
             Host.SetClock(10, 1);
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.Equal(2, Host.All<Ped>().Count);
 
             Host.Abort();

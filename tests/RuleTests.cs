@@ -171,34 +171,28 @@ namespace ScamV.Tests
             Ini("[Inventory]\nContactUnlocked=True\nFleecaLogs=2\n");
             Start();
             Host.SetClock(16, 1);
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.True(Posted("ZERO - Bank closed"));
 
             Host.SetClock(7, 1);
             Host.Wanted = 1;
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.True(Posted("ZERO - Lose cops"));
 
             Host.Wanted = 0;
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.Equal("1", Saved("FleecaLogs"));
             Blip blip = Host.All<Blip>().Single(b => b.Name == "Money Mule");
             Assert.Equal(Mule.Position, blip.Position);
 
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.True(Posted("Be ready next time you call me."));
             Assert.Equal(0, blip.Alpha);
             Assert.Equal("1", Saved("FleecaLogs"));
 
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.Equal("0", Saved("FleecaLogs"));
-            Host.Call("ZERO");
-            Host.Frame();
+            Call("ZERO");
             Assert.True(Posted("ZERO - Bank log"));
         }
 
