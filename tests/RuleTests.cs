@@ -220,6 +220,26 @@ namespace ScamV.Tests
         }
 
         [Fact]
+        public void HonkingWithin16MetresCallsTheMuleToTheCar()
+        {
+            Ini("[Inventory]\nContactUnlocked=True\nFleecaLogs=1\n");
+            Start();
+            Host.SetClock(10, 1);
+            Call("ZERO");
+            Game.Player.Character.Position = Mule.Position + new Vector3(12, 0, 0);
+            Host.EnterCar();
+            Host.Frame();
+            Assert.Equal("Press ~INPUT_VEH_HORN~ to alert the ~o~money mule~s~.", Host.HelpText);
+            Host.Frame();
+            Assert.False(Posted("Wire transfer is sent."));
+
+            Host.Honk();
+            Host.Frame();
+            Host.Frame();
+            Assert.True(Posted("Wire transfer is sent."));
+        }
+
+        [Fact]
         public void WireRollCanBringThePoliceOrMakeTheMuleFlee()
         {
             Ini("[Inventory]\nContactUnlocked=True\nFleecaLogs=60\n");
