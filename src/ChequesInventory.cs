@@ -460,6 +460,8 @@ namespace ScamV
             {
                 printerProp.Delete();
             }
+            // The reference is dropped so a later CreateProp spawns the owned printer again.
+            printerProp = null;
         }
     }
 }

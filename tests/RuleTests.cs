@@ -56,6 +56,9 @@ namespace ScamV.Tests
             cheques.BuyContact();
             Assert.Equal(100000 - 15000 - 6000 - 10000 - 30000, Money);
             Assert.Single(Host.All<Prop>());
+            cheques.Reset();
+            cheques.CreateProp();
+            Assert.Single(Host.All<Prop>());
 
             Money = 14999;
             Host.Posts.Clear();
