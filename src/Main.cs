@@ -469,8 +469,8 @@ namespace ScamV {
                     atmMenu.menu.Visible = true;
                 }
             }
-            // The ATM menu is closed only when the player is near neither an ATM nor a register.
-            if (!isNearATM && !isNearRegister) {
+            // The ATM menu is closed as soon as the player is no longer near an ATM.
+            if (!isNearATM) {
                 if (atmMenu.menu.Visible) {
                     atmMenu.menu.Visible = false;
                 }
@@ -481,7 +481,7 @@ namespace ScamV {
                     registerMenu.menu.Visible = true;
                 }
             }
-            if (!isNearRegister && !isNearATM) {
+            if (!isNearRegister) {
                 if (registerMenu.menu.Visible) {
                     registerMenu.menu.Visible = false;
                 }

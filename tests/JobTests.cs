@@ -196,9 +196,9 @@ namespace ScamV.Tests
         }
 
         [Theory]
-        [InlineData("prop_atm_01", "Clone201", "ATM", 3000, "withdraw cash while wanted", "any 201 Clone Cards")]
-        [InlineData("p_till_01_s", "Clone101", "Register", 600, "buy Gift Cards while wanted", "any 101 Clone Cards")]
-        public void J9_J10_CloneCardPaysAtAtmOrRegister(string model, string card, string menu, int most, string wanted, string none)
+        [InlineData("prop_atm_01", "Clone201", "ATM", 3000, "withdraw cash while wanted", "any 201 Clone Cards", "p_till_01_s")]
+        [InlineData("p_till_01_s", "Clone101", "Register", 600, "buy Gift Cards while wanted", "any 101 Clone Cards", "prop_atm_01")]
+        public void J9_J10_CloneCardPaysAtAtmOrRegister(string model, string card, string menu, int most, string wanted, string none, string other)
         {
             Ini("[Inventory]\n" + card + "=1\n");
             Start();
@@ -222,6 +222,14 @@ namespace ScamV.Tests
             Press(Control.FrontendAccept);
             Assert.True(Posted("~r~You don't have " + none));
             Pick(2);
+            Host.Frame();
+            Assert.DoesNotContain(menu, Host.Drawn);
+
+            // Walking on to the other machine, past a spot near both, closes the menu.
+            Host.PlaceProp(other, new Vector3(100, 102.8f, 30));
+            Press(Control.PhoneDown);
+            At(100, 101.4f, 30);
+            At(100, 102.8f, 30);
             Host.Frame();
             Assert.DoesNotContain(menu, Host.Drawn);
         }
