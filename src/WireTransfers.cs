@@ -359,9 +359,9 @@ namespace ScamV
                                 // counter. No other state or prompt updates during the wait.
                                 Script.Wait(5000);
                                 Function.Call(Hash.CLEAR_PED_TASKS, npcPed);
-                                // Payout may null npcPed on a failed roll. The group calls below
-                                // then receive a null ped.
+                                // Payout nulls npcPed on a failed roll, and the job is over.
                                 Payout();
+                                if (npcPed == null) break;
                                 int playerGroup = Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character);
                                 Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, npcPed, playerGroup);
                                 Function.Call(Hash.SET_PED_NEVER_LEAVES_GROUP, npcPed, true);
