@@ -652,6 +652,7 @@ namespace ScamV
                 npcPedPos = randomPedInfo.Key;
                 npcPedHeading = randomPedInfo.Value;
                 npcPed = World.CreatePed(npcPedModel, npcPedPos, npcPedHeading);
+                npcPedSpawned = false;
             }
 
             // An existing blip, left from a dead-mule run, is reused and moved to the new spawn

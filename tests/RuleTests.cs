@@ -197,6 +197,7 @@ namespace ScamV.Tests
             Assert.Equal("0", Saved("FleecaLogs"));
             Call("ZERO");
             Assert.True(Posted("ZERO - Bank log"));
+            Assert.True(Mule.BlockPermanentEvents);
         }
 
         [Fact]
