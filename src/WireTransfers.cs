@@ -175,9 +175,10 @@ namespace ScamV
                                 DisplayPhoneNotification("CHAR_HUMANDEFAULT", "ZERO", "Bank drop", "You got other shit to do? Bro I was already in the log... Be ready next time you call me.");
                                 npcPed.MarkAsNoLongerNeeded();    //  Despawn ped
                                 npcPed = null;                  //  Reset npcPed to null
-                                // The blip is hidden and its reference dropped, not deleted.
+                                // The blip is hidden and deleted, and its reference dropped.
                                 npcBlip.ShowRoute = false;
                                 npcBlip.Alpha = 0;
+                                npcBlip.Delete();
                                 npcBlip = null;
                                 jobIndex = -1;
                             }
@@ -259,6 +260,7 @@ namespace ScamV
                             npcPed = null;                  //  Reset npcPed to null
                             npcBlip.ShowRoute = false;
                             npcBlip.Alpha = 0;
+                            npcBlip.Delete();
                             npcBlip = null;
                             chequesInventory.HideBlips();
                             jobIndex = -1;
@@ -322,6 +324,7 @@ namespace ScamV
                             npcPed = null;                  //  Reset npcPed to null
                             npcBlip.ShowRoute = false;
                             npcBlip.Alpha = 0;
+                            npcBlip.Delete();
                             npcBlip = null;
                             chequesInventory.HideBlips();
                             jobIndex = -1;
@@ -376,6 +379,7 @@ namespace ScamV
                             npcPed = null;                  //  Reset npcPed to null
                             npcBlip.ShowRoute = false;
                             npcBlip.Alpha = 0;
+                            npcBlip.Delete();
                             npcBlip = null;
                             chequesInventory.HideBlips();
                             jobIndex = -1;
@@ -430,6 +434,7 @@ namespace ScamV
                             npcPed = null;                  //  Reset npcPed to null
                             npcBlip.ShowRoute = false;
                             npcBlip.Alpha = 0;
+                            npcBlip.Delete();
                             npcBlip = null;
                             chequesInventory.HideBlips();
                             jobIndex = -1;
@@ -532,6 +537,7 @@ namespace ScamV
                             npcPed = null;                  //  Reset npcPed to null
                             npcBlip.ShowRoute = false;
                             npcBlip.Alpha = 0;
+                            npcBlip.Delete();
                             npcBlip = null;
                             chequesInventory.HideBlips();
                             jobIndex = -1;
@@ -585,6 +591,7 @@ namespace ScamV
                 npcPed = null;                  //  Reset npcPed to null
                 npcBlip.ShowRoute = false;
                 npcBlip.Alpha = 0;
+                npcBlip.Delete();
                 npcBlip = null;
                 // A 3-star wanted level, applied now instead of on the next wanted update.
                 Function.Call<int>(Hash.SET_PLAYER_WANTED_LEVEL, Game.Player.Handle, 3);
@@ -606,6 +613,7 @@ namespace ScamV
                 npcPed = null;                  //  Reset npcPed to null
                 npcBlip.ShowRoute = false;
                 npcBlip.Alpha = 0;
+                npcBlip.Delete();
                 npcBlip = null;
                 Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_AND_CLONE_NATIVE, Game.Player.Character, "WAIT_FOR_ME", "SPEECH_PARAMS_FORCE_NORMAL_CLEAR", 0);
                 UI.Notification.PostTicker("~r~Wire transfer failed.~s~", true, true);
