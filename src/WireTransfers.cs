@@ -250,6 +250,8 @@ namespace ScamV
                                 Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, npcPed, playerGroup);
                                 Function.Call(Hash.SET_PED_NEVER_LEAVES_GROUP, npcPed, true);
                             }
+
+                            UI.Screen.ShowSubtitle("Wait for the ~o~money mule~s~.", 100);
                         } else
                         {
                             UI.Notification.PostTicker("~r~Wire transfer failed.~s~", true, true);
@@ -265,10 +267,6 @@ namespace ScamV
                             chequesInventory.HideBlips();
                             jobIndex = -1;
                         }
-
-                        // Called after a failure as well, so the 5 s failure subtitle is replaced
-                        // at once by this 100 ms one.
-                        UI.Screen.ShowSubtitle("Wait for the ~o~money mule~s~.", 100);
                     }
                     else
                     {
