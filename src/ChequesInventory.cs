@@ -189,7 +189,7 @@ namespace ScamV
             else
             {
                 Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "ERROR", "HUD_AMMO_SHOP_SOUNDSET", 2);
-                Notification.PostTicker("~r~You don't have enough money", true, true);
+                Notification.PostTicker(printerOwned ? "~r~You already bought the printer" : "~r~You don't have enough money", true, true);
             }
         }
 
@@ -207,7 +207,7 @@ namespace ScamV
             else
             {
                 Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "ERROR", "HUD_AMMO_SHOP_SOUNDSET", 2);
-                Notification.PostTicker("~r~You don't have enough money", true, true);
+                Notification.PostTicker(contactUnlocked ? "~r~You already bought the Wire Contact" : "~r~You don't have enough money", true, true);
             }
         }
 
