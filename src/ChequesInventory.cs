@@ -236,7 +236,7 @@ namespace ScamV
         /// </summary>
         public void PrintCheques()
         {
-            if (GetAccountNumbers() > 0 && GetBlankCheques() > 0 && GetFakeCheques() < 3)
+            if (GetAccountNumbers() > 0 && GetBlankCheques() > 0 && GetFakeCheques() < maxFakeCheques)
             {
                 Function.Call(Hash.REQUEST_ANIM_DICT, animDict);
                 // This busy-waits in 10 ms steps until the animation dictionary is loaded, because
@@ -278,7 +278,7 @@ namespace ScamV
                 RemoveBlankCheques(1);
                 AddFakeCheques(1);
             }
-            else if (GetFakeCheques() == 3)
+            else if (GetFakeCheques() >= maxFakeCheques)
             {
                 Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "ERROR", "HUD_AMMO_SHOP_SOUNDSET", 2);
                 Notification.PostTicker("~r~You can only carry " + maxFakeCheques + " Fake Cheques on you", true, true);
