@@ -568,21 +568,21 @@ namespace ScamV
         {
             // The roll is in 0..98. Below 60 is success (60 of 99), 60..79 brings the police (20
             // of 99), and 80..98 means the mule runs off (19 of 99).
-            int result1 = rand.Next(0, 99);
+            int roll = rand.Next(0, 99);
             // The upper bound is exclusive, so the amount runs from 30000 to 75000 inclusive.
-            int result2 = rand.Next(30000, 75001);
+            int amount = rand.Next(30000, 75001);
 
-            if (result1 < 60) //  Success, wire transfer $30 000 to $75 000
+            if (roll < 60) //  Success, wire transfer $30 000 to $75 000
             {
-                payoutAmount = result2;
-                UI.Notification.PostTicker("~g~Money mule withdrew $" + result2 + " successfully.~s~", true, true);
+                payoutAmount = amount;
+                UI.Notification.PostTicker("~g~Money mule withdrew $" + amount + " successfully.~s~", true, true);
                 Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "LOCAL_PLYR_CASH_COUNTER_COMPLETE", "DLC_HEISTS_GENERAL_FRONTEND_SOUNDS", 0);
                 Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_AND_CLONE_NATIVE, npcPed, "GENERIC_THANKS", "SPEECH_PARAMS_FORCE_NORMAL_CLEAR", 0);
                 Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_AND_CLONE_NATIVE, Game.Player.Character, "PURCHASE_ONLINE", "SPEECH_PARAMS_FORCE_NORMAL_CLEAR", 0);
                 Script.Wait(500);
                 jobIndex = 30;
             }
-            else if (result1 < 80) //  Caught, triggers wanted level
+            else if (roll < 80) //  Caught, triggers wanted level
             {
                 npcPed.Task.FleeFrom(Game.Player.Character);
                 npcPed.MarkAsNoLongerNeeded();    //  Despawn ped
@@ -606,7 +606,7 @@ namespace ScamV
                 npcPed.Task.FleeFrom(Game.Player.Character);
                 // On fleeing, the mule carries 15% of the rolled amount. For example, 40000 gives
                 // 6000, which the player can recover by killing him.
-                npcPed.Money += (int)Math.Round((double)result2 * 0.15);
+                npcPed.Money += (int)Math.Round((double)amount * 0.15);
                 npcPed.MarkAsNoLongerNeeded();    //  Despawn ped
                 npcPed = null;                  //  Reset npcPed to null
                 npcBlip.ShowRoute = false;
