@@ -476,9 +476,9 @@ namespace ScamV
                                 // pay twice.
                                 if (payoutAmount > 0)
                                 {
-                                    Game.Player.Money += (int)Math.Round((double)payoutAmount * 0.85);
+                                    Game.Player.Money += (int)Math.Round(payoutAmount * 0.85);
                                     Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "LOCAL_PLYR_CASH_COUNTER_COMPLETE", "DLC_HEISTS_GENERAL_FRONTEND_SOUNDS", 0);
-                                    UI.Notification.PostTicker("~g~Money mule gave you $" + (int)Math.Round((double)payoutAmount * 0.85) + " after his cut.~s~", true, true);
+                                    UI.Notification.PostTicker("~g~Money mule gave you $" + (int)Math.Round(payoutAmount * 0.85) + " after his cut.~s~", true, true);
                                     payoutAmount = 0;
                                     Script.Wait(250);
                                     Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_AND_CLONE_NATIVE, npcPed, "GENERIC_THANKS", "SPEECH_PARAMS_FORCE_NORMAL_CLEAR", 0);
@@ -592,8 +592,8 @@ namespace ScamV
                 npcBlip.Delete();
                 npcBlip = null;
                 // A 3-star wanted level, applied now instead of on the next wanted update.
-                Function.Call<int>(Hash.SET_PLAYER_WANTED_LEVEL, Game.Player.Handle, 3);
-                Function.Call<int>(Hash.SET_PLAYER_WANTED_LEVEL_NOW, Game.Player.Handle, false);
+                Function.Call(Hash.SET_PLAYER_WANTED_LEVEL, Game.Player.Handle, 3);
+                Function.Call(Hash.SET_PLAYER_WANTED_LEVEL_NOW, Game.Player.Handle, false);
                 Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_AND_CLONE_NATIVE, Game.Player.Character, "GENERIC_CURSE_HIGH", "SPEECH_PARAMS_FORCE_NORMAL_CLEAR", 0);
                 UI.Notification.PostTicker("~r~Wire transfer failed.~s~", true, true);
                 Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "Hack_Failed", "DLC_HEIST_BIOLAB_PREP_HACKING_SOUNDS", 0);
@@ -606,7 +606,7 @@ namespace ScamV
                 npcPed.Task.FleeFrom(Game.Player.Character);
                 // On fleeing, the mule carries 15% of the rolled amount. For example, 40000 gives
                 // 6000, which the player can recover by killing him.
-                npcPed.Money += (int)Math.Round((double)amount * 0.15);
+                npcPed.Money += (int)Math.Round(amount * 0.15);
                 npcPed.MarkAsNoLongerNeeded();    //  Despawn ped
                 npcPed = null;                  //  Reset npcPed to null
                 npcBlip.ShowRoute = false;
@@ -790,7 +790,7 @@ namespace ScamV
             Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "Menu_Accept", "Phone_SoundSet_Default", 0);
             Function.Call(Hash.BEGIN_TEXT_COMMAND_THEFEED_POST, "STRING");
             Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME, message);
-            int notification = Function.Call<int>(Hash.END_TEXT_COMMAND_THEFEED_POST_MESSAGETEXT, contactIcon, contactIcon, true, 0, title, subtitle);
+            Function.Call<int>(Hash.END_TEXT_COMMAND_THEFEED_POST_MESSAGETEXT, contactIcon, contactIcon, true, 0, title, subtitle);
         }
 
 
