@@ -121,7 +121,7 @@ namespace ScamV
             Type = MessageType.Customizable
         };
         DateTime messageEndTime = DateTime.MinValue;
-        public void Start(ObjectPool pool, CustomiFruit _iFruit)
+        public void Start(ObjectPool pool, CustomiFruit iFruit)
         {
             pool.Add(successMessage);
 
@@ -197,7 +197,7 @@ namespace ScamV
                     DisplayPhoneNotification("CHAR_HUMANDEFAULT", "ZERO", "Bank closed", "Yo I don't do wire transfers when the bank is closed. Call back between 7AM - 4PM.");
                 }
                 // Closes the phone one second after any answer, whatever branch ran.
-                _iFruit.Close(1000);
+                iFruit.Close(1000);
             };
 
 
