@@ -47,7 +47,7 @@ namespace ScamV
 			{
 				// Money equal to the price is enough; with 100 cash a 101 dump leaves the player
 				// at 0.
-				if (!(Game.Player.Money < price101))
+				if (Game.Player.Money >= price101)
 				{
 					Game.Player.Money = Game.Player.Money - price101;
 
@@ -64,7 +64,7 @@ namespace ScamV
 			}
 			else if (type == 201)
 			{
-				if (!(Game.Player.Money < price201))
+				if (Game.Player.Money >= price201)
 				{
 					Game.Player.Money = Game.Player.Money - price201;
 

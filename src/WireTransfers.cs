@@ -695,7 +695,7 @@ namespace ScamV
                     }
 
                     //  Not in the player's group
-                    if (!(Function.Call<int>(Hash.GET_PED_GROUP_INDEX, npcPed) == Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character)))
+                    if (Function.Call<int>(Hash.GET_PED_GROUP_INDEX, npcPed) != Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character))
                     {
                         //  Player is near
                         if (Game.Player.Character.Position.DistanceTo(npcPed.Position) < 10f)
@@ -714,12 +714,12 @@ namespace ScamV
                         if (Game.Player.Character.CurrentVehicle != null)
                         {
                             //  Player near
-                            if (Game.Player.Character.Position.DistanceTo(npcPed.Position) < 16f && !(Function.Call<int>(Hash.GET_PED_GROUP_INDEX, npcPed) == Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character)))
+                            if (Game.Player.Character.Position.DistanceTo(npcPed.Position) < 16f && Function.Call<int>(Hash.GET_PED_GROUP_INDEX, npcPed) != Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character))
                             {
                                 DisplayHelpTextThisFrame("Press ~INPUT_VEH_HORN~ to alert the ~o~money mule~s~.");
 
                                 //  and player honk
-                                if (Game.Player.Character.CurrentVehicle.IsHornActive && !(Function.Call<int>(Hash.GET_PED_GROUP_INDEX, npcPed) == Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character)))
+                                if (Game.Player.Character.CurrentVehicle.IsHornActive && Function.Call<int>(Hash.GET_PED_GROUP_INDEX, npcPed) != Function.Call<int>(Hash.GET_PED_GROUP_INDEX, Game.Player.Character))
                                 {
                                     Function.Call(Hash.CLEAR_PED_TASKS, npcPed);
                                     //  Ped ask for a ride everywhere
