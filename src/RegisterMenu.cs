@@ -24,16 +24,13 @@ namespace ScamV
 			};
 
 			//01 - Use Clone 101 Card
-			var item = new NativeItem("Use ~g~Clone Card", "Buy ~b~Gift Cards~s~ using a ~g~101 Clone Card");
-			menu.Add(item);
+			menu.Add(new NativeItem("Use ~g~Clone Card", "Buy ~b~Gift Cards~s~ using a ~g~101 Clone Card"));
 
 			//02 - Install Skimmer
-			var item2 = new NativeItem("Install ~g~Skimmer~s~", "Coming soon ...");
-			menu.Add(item2);
+			menu.Add(new NativeItem("Install ~g~Skimmer~s~", "Coming soon ..."));
 
 			//03 - Exit
-			var item3 = new NativeItem("Exit");
-			menu.Add(item3);
+			menu.Add(new NativeItem("Exit"));
 		}
     }
 }
