@@ -157,7 +157,7 @@ namespace ScamV
                 if (Game.Player.Money >= priceAccountNumber)
                 {
                     Game.Player.Money -= priceAccountNumber;
-                    AddAccountsNumbers(1);
+                    AddAccountNumbers(1);
                     Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "LOCAL_PLYR_CASH_COUNTER_COMPLETE", "DLC_HEISTS_GENERAL_FRONTEND_SOUNDS", 0);
                 }
                 else
@@ -343,7 +343,7 @@ namespace ScamV
                 accountNumbersCount = amount;
         }
 
-        public void AddAccountsNumbers(int amount)
+        public void AddAccountNumbers(int amount)
         {
             if (amount > 0)
                 accountNumbersCount += amount;
