@@ -47,7 +47,7 @@ namespace ScamV {
         private int transactions = 0;
         private IniManager iniManager;
         private Keys inventoryKey;
-        private Prop tempATMProp;
+        private Prop nearATMProp;
         private bool cleanedUp = false;
         private readonly CustomiFruit _iFruit = new CustomiFruit();
         private iFruitContact materialShopContact = new iFruitContact("Material Shop") {
@@ -180,11 +180,11 @@ namespace ScamV {
                                     while (!Function.Call<bool>(Hash.HAS_ANIM_DICT_LOADED, idleAnim)) Script.Wait(10);
                                     Function.Call(Hash.REQUEST_ANIM_DICT, exitAnim);
                                     while (!Function.Call<bool>(Hash.HAS_ANIM_DICT_LOADED, exitAnim)) Script.Wait(10);
-                                    // tempATMProp is set by CheckATM only on the tick the player
+                                    // nearATMProp is set by CheckATM only on the tick the player
                                     // first comes near an ATM, so it refers to the ATM found at
                                     // that moment.
-                                    Vector3 atmPosition = tempATMProp.Position;
-                                    Vector3 atmForwardVector = tempATMProp.ForwardVector;
+                                    Vector3 atmPosition = nearATMProp.Position;
+                                    Vector3 atmForwardVector = nearATMProp.ForwardVector;
                                     // Negating the forward vector gives the side of the ATM the
                                     // player stands on. The Z component is negated as well, which
                                     // only matters if the prop is tilted.
@@ -195,7 +195,7 @@ namespace ScamV {
                                     // machine.
                                     Vector3 targetPosition = atmPosition + offsetDirection * offsetDistance;
                                     Game.Player.Character.Position = targetPosition;
-                                    Game.Player.Character.Heading = tempATMProp.Heading;
+                                    Game.Player.Character.Heading = nearATMProp.Heading;
                                     // Freezing the position and removing control keep the player
                                     // from moving away during the animations. Both are undone
                                     // after the payout; an exception before that would leave the
@@ -587,11 +587,11 @@ namespace ScamV {
                 Model tempModel = new Model(modelName);
                 Prop closestATM = GTA.World.GetClosestProp(Game.Player.Character.Position, 1.5f, tempModel);
                 if (closestATM != null && closestATM.Exists()) {
-                    // tempATMProp is set only on the change to near, so moving from one ATM
+                    // nearATMProp is set only on the change to near, so moving from one ATM
                     // straight to another within range keeps the first prop.
                     if (!isNearATM) {
                         isNearATM = true;
-                        tempATMProp = closestATM;
+                        nearATMProp = closestATM;
                     }
                     // The loop stops at the first model found in range. Models are checked in list
                     // order, so an earlier model wins when two are nearby.
@@ -601,7 +601,7 @@ namespace ScamV {
                     // match then sets the flag again in the same call.
                     if (isNearATM) {
                         isNearATM = false;
-                        tempATMProp = null;
+                        nearATMProp = null;
                     }
                 }
             }
