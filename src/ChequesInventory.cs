@@ -230,9 +230,10 @@ namespace ScamV
         }
 
         /// <summary>
-        /// Printing needs one account number and one blank cheque and fewer than 3 fake cheques.
-        /// The player is frozen in front of the printer for about 3.25 seconds (750 ms of loop plus
-        /// 2500 ms of outro), and only then are the items consumed and the fake cheque added.
+        /// Printing needs one account number and one blank cheque and fewer than maxFakeCheques
+        /// fake cheques. The player is frozen in front of the printer for about 3.25 seconds (750 ms
+        /// of loop plus 2500 ms of outro), and only then are the items consumed and the fake cheque
+        /// added.
         /// </summary>
         public void PrintCheques()
         {

@@ -195,8 +195,8 @@ namespace ScamV
 		}
 
         /// <summary>
-        /// Cheque lines are shown out of 3; the counts are printed as they are, so a value above 3
-        /// would read as, for example, 4/3.
+        /// Cheque lines are shown out of their carry limits; the counts are printed as they are, so
+        /// a count above its limit would read as, for example, 4/3.
         /// </summary>
         public void UpdateText(DumpsInventory dumpsInventory, ChequesInventory chequesInventory)
 		{
@@ -205,9 +205,9 @@ namespace ScamV
 			clones101Text.Text = dumpsInventory.GetClone101Count().ToString() + " ~g~101 Clone Cards~s~";
 			clones201Text.Text = dumpsInventory.GetClone201Count().ToString() + " ~g~201 Clone Cards~s~";
 
-			blankChequesText.Text = chequesInventory.GetBlankCheques().ToString() + "/3 ~b~Blank Cheques~s~";
-			accountNumbersText.Text = chequesInventory.GetAccountNumbers().ToString() + "/3 ~b~Account Numbers~s~";
-			fakeChequesText.Text = chequesInventory.GetFakeCheques().ToString() + "/3 ~g~Fake Cheques~s~";
+			blankChequesText.Text = chequesInventory.GetBlankCheques().ToString() + "/" + chequesInventory.maxBlankCheques + " ~b~Blank Cheques~s~";
+			accountNumbersText.Text = chequesInventory.GetAccountNumbers().ToString() + "/" + chequesInventory.maxAccountNumbers + " ~b~Account Numbers~s~";
+			fakeChequesText.Text = chequesInventory.GetFakeCheques().ToString() + "/" + chequesInventory.maxFakeCheques + " ~g~Fake Cheques~s~";
 
 			fleecaLogsText.Text = chequesInventory.GetFleecaLogs().ToString() + " ~b~Fleeca Logs~s~";
 		}
