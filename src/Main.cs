@@ -90,8 +90,6 @@ namespace ScamV {
                     // Main menu
                     var dumpsItem = new NativeItem("Tor Market", "Buy fresh ~b~Dumps~s~ and ~b~Account Numbers~s~.");
                     var inventoryItem = new NativeItem("Inventory", "Your inventory");
-                    var dumps101Item = new NativeItem($"~g~101~s~ dumps : {dumpsInventory.GetDumps101Count().ToString()}", "Can be encoded on a ~g~Blank Card");
-                    var dumps201Item = new NativeItem($"~g~201~s~ dumps : {dumpsInventory.GetDumps201Count().ToString()}", "Your 201 dumps");
                     var encodingItem = new NativeItem("Create ~g~Clone Card~s~", "Encode ~g~Dumps~s~ on a ~g~Blank Card~s~.");
                     var logoutItem = new NativeItem("Logout");
                     // Moving between laptop menus also hides the inventory overlay, so the two are
